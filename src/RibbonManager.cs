@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.UI;
+using WelvaTra.Revit.Rooms3D.Properties;
+
+namespace WelvaTra.Revit.Rooms3D
+{
+    /// <summary>
+    /// Builds the add-in's single ribbon panel; it creates a tab and buttons, so it runs once per
+    /// session.
+    /// </summary>
+    internal static class RibbonManager
+    {
+        internal static void CreateRibbonPanel(UIControlledApplication app)
+        {
+            //Chuỗi ribbonTab
+            var ribbonTab = Settings.Default.RibbonTab;
+            // A null or empty saved tab name falls back to the resource default, so a tab name
+            // always exists.
+            if (string.IsNullOrEmpty(ribbonTab))
+            {
+                ribbonTab = Resources.Ribbon_TabName;
+            }
+
+            // The namespace prefixes each button name so those internal names stay unique across
+            // add-ins.
+            var nameSpace = typeof(RibbonManager).Namespace;
+            var assemblyPath = Assembly.GetExecutingAssembly().Location;
+            // The help page is looked up next to the add-in assembly; all three buttons share it.
+            var helpHtmlFile = Path.Combine(Path.GetDirectoryName(assemblyPath), "WelvaTra.Rooms3D.html");
+
+            RibbonPanel ribbonPanel;
+
+            //Add-Ins - Ribbon built-in
+            var addInsTab = Autodesk.Windows.ComponentManager.Ribbon.Tabs.FirstOrDefault(t => t.Id == "Add-Ins");
+
+            //TabName trùng Id của Tab Add-Ins
+            if (addInsTab != null && addInsTab.Id.EqualsIgnoreCase(ribbonTab))
+            {
+                //Tạo panel trong tab có sẵn
+                //Giả định tên chính là giá trị của TabId
+                ribbonPanel = app.GetRibbonPanels().Find(t => t.Name == ribbonTab) ?? app.CreateRibbonPanel(Resources.Ribbon_PanelName);
+                // A panel found by the tab name would show that name, so the title is set to the
+                // panel name.
+                ribbonPanel.Title = Resources.Ribbon_PanelName;
+            }
+            else
+            {
+                //Tạo tab mới
+                try
+                {
+                    // Creating a tab that already exists throws; the error is swallowed so a
+                    // repeat call reuses the tab.
+                    app.CreateRibbonTab(ribbonTab);
+                }
+                catch (Exception)
+                {
+                }
+
+                // A panel already named like the tab is reused instead of adding a second panel to
+                // it.
+                ribbonPanel = app.GetRibbonPanels().Find(t => t.Name == ribbonTab) ?? app.CreateRibbonPanel(ribbonTab, Resources.Ribbon_PanelName);
+                //Overwrite tên in trên panel
+                ribbonPanel.Title = Resources.Ribbon_PanelName;
+            }
+
+            // Each button's large image also serves as its tooltip image.
+            var imageBitmap16x16 = Resources.cubes_16x16.ToBitmapImage();
+            var imageBitmap32x32 = Resources.cubes_32x32.ToBitmapImage();
+
+            // The class name must be the full type name so the command can be loaded from this
+            // assembly.
+            PushButtonData pBtnShowRooms3DPalette = new PushButtonData(nameSpace + "_ShowRooms3DPaletteCommand",
+                Resources.Ribbon_CommandName_Rooms3D, assemblyPath, typeof(ShowRooms3DPaletteCommand).FullName)
+            {
+                Image = imageBitmap16x16,
+                LargeImage = imageBitmap32x32,
+                ToolTip = Resources.Ribbon_CommandTooltip_Rooms3D,
+                ToolTipImage = imageBitmap32x32,
+            };
+            // Items appear in the order they are added: palette, separator, settings, about.
+            ribbonPanel.AddItem(pBtnShowRooms3DPalette).SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, helpHtmlFile));
+
+            ribbonPanel.AddSeparator();
+
+            var imageBitmap16x16_1 = Resources.Technology_16x16.ToBitmapImage();
+            var imageBitmap32x32_1 = Resources.Technology_32x32.ToBitmapImage();
+
+            PushButtonData pBtnShowSettings = new PushButtonData(nameSpace + "_SettingsCommand",
+                Resources.Ribbon_CommandName_Settings, assemblyPath, typeof(SettingsCommand).FullName)
+            {
+                Image = imageBitmap16x16_1,
+                LargeImage = imageBitmap32x32_1,
+                ToolTip = Resources.Ribbon_CommandTooltip_Settings,
+                ToolTipImage = imageBitmap32x32_1,
+            };
+            ribbonPanel.AddItem(pBtnShowSettings).SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, helpHtmlFile));
+
+            var imageBitmap16x16_2 = Resources.Info_16x16.ToBitmapImage();
+            var imageBitmap32x32_2 = Resources.Info_32x32.ToBitmapImage();
+
+            PushButtonData pBtnShowAbout = new PushButtonData(nameSpace + "_AboutCommand",
+                Resources.Ribbon_CommandName_About, assemblyPath, typeof(AboutCommand).FullName)
+            {
+                Image = imageBitmap16x16_2,
+                LargeImage = imageBitmap32x32_2,
+                ToolTip = Resources.Ribbon_CommandTooltip_About,
+                ToolTipImage = imageBitmap32x32_2,
+            };
+            ribbonPanel.AddItem(pBtnShowAbout).SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, helpHtmlFile));
+        }
+    }
+}
