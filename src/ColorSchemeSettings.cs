@@ -7,7 +7,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
-using WelvaTra.Revit.Rooms3D.Commands;
 using WelvaTra.Revit.Rooms3D.Properties;
 using WelvaTra.Shared.Revit;
 using Color = System.Drawing.Color;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Autodesk.Revit.UI;
 using WelvaTra.Revit.Rooms3D.Properties;
+using WelvaTra.Shared.Revit;
 
 namespace WelvaTra.Revit.Rooms3D
 {
@@ -110,6 +111,29 @@ namespace WelvaTra.Revit.Rooms3D
                 ToolTipImage = imageBitmap32x32_2,
             };
             ribbonPanel.AddItem(pBtnShowAbout).SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, helpHtmlFile));
+        }
+
+        /// <summary>
+        /// Moves the add-in's panel, found by its title, to another tab, which is made when it is
+        /// missing, so a changed ribbon tab setting shows at once.
+        /// </summary>
+        internal static void MoveRibbonPanel(UIControlledApplication app, string fromTab, string toTab, string panelName)
+        {
+            var tabs = Autodesk.Windows.ComponentManager.Ribbon.Tabs;
+            var sourceTab = tabs.FirstOrDefault(t => t.Id == fromTab);
+            var panel = sourceTab?.Panels.FirstOrDefault(t => t.Source?.Title == panelName);
+            if (panel == null) return;
+
+            var targetTab = tabs.FirstOrDefault(t => t.Id == toTab);
+            if (targetTab == null)
+            {
+                app.CreateRibbonTab(toTab);
+                targetTab = tabs.FirstOrDefault(t => t.Id == toTab);
+                if (targetTab == null) return;
+            }
+
+            sourceTab.Panels.Remove(panel);
+            targetTab.Panels.Add(panel);
         }
     }
 }

@@ -12,10 +12,7 @@ using System.Windows.Input;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using JetBrains.Annotations;
-using WelvaTra.Revit.Events;
-using WelvaTra.Revit.Extensions;
 using WelvaTra.Shared.Revit;
-using WelvaTra.Shared.Revit.WPF;
 using Application = System.Windows.Forms.Application;
 using Architecture = Autodesk.Revit.DB.Architecture;
 using Mechanical = Autodesk.Revit.DB.Mechanical;
@@ -547,7 +544,7 @@ namespace WelvaTra.Revit.Rooms3D {
                 List<ItemBase> items = new List<ItemBase>();
                 items.AddRange(zones.Select(t => new HvacZoneItem(t.Key, t.Value)));
                 items.AddRange(analyticalSpaces.Select(t => new MepZoneItem(t.Key, t.Value)));
-                items.AddRange(spaces.Select(t => new SpaceItem(t.Key, t.Value, null)));
+                items.AddRange(spaces.Select(t => new SpaceItem(t.Key, t.Value, (HvacZoneItem)null)));
 
                 // bind spaces and zones
                 foreach (KeyValuePair<Mechanical.Zone,RevitLinkInstance> zone_linkInstance in zones) {

@@ -5,8 +5,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using WelvaTra.Shared;
@@ -242,12 +240,12 @@ namespace WelvaTra.Revit.Rooms3D
                     };
                     taskDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Maybe later");
                     var result = taskDialog.Show();
-                    if (result == TaskDialogResult.CommandLink1Clicked)
+                    if (result == TaskDialogResult.CommandLink1)
                     {
                         UiDoc.RefreshActiveView();
                         return false;
                     }
-                    if (result == TaskDialogResult.CommandLink2Clicked)
+                    if (result == TaskDialogResult.CommandLink2)
                     {
                         UiDoc.RefreshActiveView();
                         return true;
@@ -275,13 +273,13 @@ namespace WelvaTra.Revit.Rooms3D
                     taskDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Open App Store page...");
                     taskDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Maybe later");
                     var result = taskDialog.Show();
-                    if (result == TaskDialogResult.CommandLink1Clicked)
+                    if (result == TaskDialogResult.CommandLink1)
                     {
                         System.Diagnostics.Process.Start("https://apps.autodesk.com/RVT/en/Detail/Index?id=APP_STORE_APP_ID");
                         UiDoc.RefreshActiveView();
                         return false;
                     }
-                    else if (result == TaskDialogResult.CommandLink2Clicked)
+                    else if (result == TaskDialogResult.CommandLink2)
                     {
                         UiDoc.RefreshActiveView();
                         return true;
