@@ -468,9 +468,8 @@ namespace WelvaTra.Revit.Rooms3D {
                     RevitLinkInstance linkInstance = area_linkInstance.Value;
 
                     // Areas with no location are skipped, so they get no child rooms. Boundary
-                    // segments are read only for located areas, and the code indexes
-                    // segments[0][0] below; a located area must therefore return at least one
-                    // boundary segment.
+                    // segments are read only for located areas; a located area without a closed
+                    // boundary has none and keeps its row without child rooms too.
                     if (area.Location == null) continue;
                     AreaItem parentArea = items.OfType<AreaItem>().FirstOrDefault(t => t.Id == area.Id.IntegerValue);
                     if (parentArea == null) continue;
@@ -484,6 +483,7 @@ namespace WelvaTra.Revit.Rooms3D {
                         .SelectMany(t => t)
                         .Select(t => t.GetCurve().Tessellate())
                         .ToList();
+                    if (segments.Count == 0) continue;
 
                     // The outline starts as a single point at the first tessellated boundary point
                     // and grows to the 2D/3D extent of every boundary point. For example, corners
@@ -554,9 +554,8 @@ namespace WelvaTra.Revit.Rooms3D {
                     HvacZoneItem parentZone = items.OfType<HvacZoneItem>().FirstOrDefault(t => t.Id == zone.Id.IntegerValue);
                     if (parentZone == null) continue;
 
-                    // zone.Spaces may be null, which leaves zoneSpaces null, and the loop below
-                    // iterates it. Any exception here is swallowed by the catch in this method.
-                    List<Mechanical.Space> zoneSpaces = zone.Spaces?.OfType<Mechanical.Space>().ToList();
+                    // A zone without a space set gets no child spaces.
+                    List<Mechanical.Space> zoneSpaces = zone.Spaces?.OfType<Mechanical.Space>().ToList() ?? new List<Mechanical.Space>();
 
                     foreach (Mechanical.Space zoneSpace in zoneSpaces) {
                         // Spaces are matched to their zone by integer id only. A space reached
