@@ -144,8 +144,8 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>
-    /// One extruded profile: the first loop of greatest area is the outline, the other loops are
-    /// holes. A negative sign takes the prism away from the solid.
+    /// One extruded profile: a loop inside an odd number of other loops is a hole. A negative sign
+    /// takes the prism away from the solid.
     /// </summary>
     internal class Prism
     {
@@ -170,15 +170,34 @@ namespace Autodesk.Revit.DB
             return sum * 0.5;
         }
 
-        public double Volume
+        /// <summary>
+        /// Whether the point lies inside the loop, seen along the extrusion.
+        /// </summary>
+        private bool Contains(List<XYZ> loop, XYZ point)
         {
-            get
+            var n = Extrusion.Normalize();
+            var u = (Math.Abs(n.X) < 0.9 ? XYZ.BasisX : XYZ.BasisY).CrossProduct(n).Normalize();
+            var v = n.CrossProduct(u);
+            var inside = false;
+            for (int i = 0, j = loop.Count - 1; i < loop.Count; j = i++)
             {
-                var areas = Loops.Select(l => Math.Abs(VectorArea(l).DotProduct(Extrusion))).ToList();
-                var outer = areas.Max();
-                return Sign * (2 * outer - areas.Sum());
+                double yi = loop[i].DotProduct(v), yj = loop[j].DotProduct(v), py = point.DotProduct(v);
+                double xi = loop[i].DotProduct(u), xj = loop[j].DotProduct(u), px = point.DotProduct(u);
+                if ((yi > py) != (yj > py) && px < (xj - xi) * (py - yi) / (yj - yi) + xi) inside = !inside;
             }
+            return inside;
         }
+
+        public int Depth(List<XYZ> loop) => Loops.Count(other => other != loop && Contains(other, loop[0]));
+
+        public double Volume => Sign * Loops.Sum(l => (Depth(l) % 2 == 0 ? 1 : -1) * Math.Abs(VectorArea(l).DotProduct(Extrusion)));
+
+        /// <summary>
+        /// Each outline with the holes right inside it.
+        /// </summary>
+        public IEnumerable<List<List<XYZ>>> Profiles =>
+            Loops.Where(l => Depth(l) % 2 == 0).Select(outer => new[] { outer }
+                .Concat(Loops.Where(h => Depth(h) == Depth(outer) + 1 && Contains(outer, h[0]))).ToList());
 
         public IEnumerable<XYZ> Points => Loops.SelectMany(l => l.Concat(l.Select(p => p + Extrusion)));
     }
@@ -202,10 +221,10 @@ namespace Autodesk.Revit.DB
                 var faces = new FaceArray();
                 foreach (var prism in Prisms)
                 {
-                    if (prism.Sign > 0)
+                    foreach (var profile in prism.Sign > 0 ? prism.Profiles : Enumerable.Empty<List<List<XYZ>>>())
                     {
-                        faces.Append(new PlanarFace(prism.Loops));
-                        faces.Append(new PlanarFace(prism.Loops.Select(l => l.Select(p => p + prism.Extrusion).ToList()).ToList()));
+                        faces.Append(new PlanarFace(profile));
+                        faces.Append(new PlanarFace(profile.Select(l => l.Select(p => p + prism.Extrusion).ToList()).ToList()));
                     }
                     foreach (var loop in prism.Loops)
                     {
@@ -366,9 +385,6 @@ namespace Autodesk.Revit.DB
             if (extrusionDist <= 0) throw new ArgumentException("The extrusion distance must be positive.", nameof(extrusionDist));
             if (profileLoops.Any(t => t.IsOpen())) throw new ArgumentException("A profile loop is open.", nameof(profileLoops));
             var loops = profileLoops.Select(t => t.ToPolygon()).ToList();
-            var outer = loops.OrderByDescending(l => Prism.VectorArea(l).GetLength()).First();
-            loops.Remove(outer);
-            loops.Insert(0, outer);
             return new Solid(new[] { new Prism(loops, extrusionDir.Normalize() * extrusionDist, 1) });
         }
     }
