@@ -36,13 +36,11 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(t => t.Category?.BuiltInCategory == category);
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(t => !(t is ElementType));
-        public FilteredElementCollector WhereElementIsElementType() => Where(t => t is ElementType);
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
 
         public IList<Element> ToElements() => this.ToList();
         public ICollection<ElementId> ToElementIds() => this.Select(t => t.Id).ToList();
         public Element FirstElement() => this.FirstOrDefault();
-        public int GetElementCount() => this.Count();
 
         public IEnumerator<Element> GetEnumerator() =>
             _document.Elements.Where(t => _filters.All(f => f(t))).ToList().GetEnumerator();

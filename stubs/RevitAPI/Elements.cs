@@ -203,7 +203,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> _parameters;
         internal ParameterSet(List<Parameter> parameters) { _parameters = parameters.ToList(); }
-        public int Size => _parameters.Count;
         public IEnumerator GetEnumerator() => _parameters.GetEnumerator();
     }
 
@@ -250,20 +249,15 @@ namespace Autodesk.Revit.DB
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; }
         public bool HasValue => _value != null;
-        public Guid GUID => Guid;
         internal Guid Guid { get; }
         internal BuiltInParameter BuiltInParameter { get; }
 
         public string AsString() => StorageType == StorageType.String ? _value as string : null;
         public double AsDouble() => _value is double d ? d : _value is int i ? i : 0;
         public int AsInteger() => _value is int i ? i : 0;
-        public ElementId AsElementId() => _value as ElementId ?? ElementId.InvalidElementId;
         public string AsValueString() => _value?.ToString();
 
         public bool Set(string value) => SetValue(StorageType.String, value);
-        public bool Set(double value) => SetValue(StorageType.Double, value);
-        public bool Set(int value) => SetValue(StorageType.Integer, value);
-        public bool Set(ElementId value) => SetValue(StorageType.ElementId, value);
 
         private bool SetValue(StorageType storageType, object value)
         {
@@ -430,7 +424,6 @@ namespace Autodesk.Revit.DB
         public BoundarySegment(Curve curve) { _curve = curve; }
 
         public Curve GetCurve() => _curve;
-        public ElementId ElementId => ElementId.InvalidElementId;
     }
 
     public enum SpatialElementBoundaryLocation

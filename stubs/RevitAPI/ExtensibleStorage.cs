@@ -38,11 +38,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public static Schema Lookup(Guid guid) => Schemas.TryGetValue(guid, out var schema) ? schema : null;
 
-        public static IList<Schema> ListSchemas() => Schemas.Values.ToList();
-
         public Field GetField(string name) => _fields.FirstOrDefault(t => t.FieldName == name);
-
-        public IList<Field> ListFields() => _fields.ToList();
 
         internal static Schema Register(Schema schema)
         {

@@ -18,7 +18,6 @@ namespace Autodesk.Revit.DB
         public abstract XYZ GetEndPoint(int index);
         public abstract IList<XYZ> Tessellate();
         public abstract Curve CreateTransformed(Transform transform);
-        public double Length => Tessellate().Zip(Tessellate().Skip(1), (a, b) => a.DistanceTo(b)).Sum();
         internal override GeometryObject TransformedBy(Transform transform) => CreateTransformed(transform);
     }
 
@@ -63,9 +62,6 @@ namespace Autodesk.Revit.DB
             return loop;
         }
 
-        public static CurveLoop CreateViaTransform(CurveLoop loop, Transform transform) =>
-            Create(loop.Select(t => t.CreateTransformed(transform)).ToList());
-
         public void Append(Curve curve)
         {
             if (_curves.Count > 0 && !_curves[_curves.Count - 1].GetEndPoint(1).IsAlmostEqualTo(curve.GetEndPoint(0), Tolerance))
@@ -74,8 +70,6 @@ namespace Autodesk.Revit.DB
         }
 
         public bool IsOpen() => _curves.Count == 0 || !_curves[_curves.Count - 1].GetEndPoint(1).IsAlmostEqualTo(_curves[0].GetEndPoint(0), Tolerance);
-
-        public int NumberOfCurves() => _curves.Count;
 
         public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -209,8 +203,6 @@ namespace Autodesk.Revit.DB
         internal List<Prism> Prisms { get; }
 
         public double Volume => Prisms.Sum(t => t.Volume);
-
-        public double SurfaceArea => Faces.Cast<Face>().Sum(t => t.Area);
 
         public BoundingBoxXYZ GetBoundingBox() => BoundingBoxXYZ.Of(Prisms.Where(t => t.Sign > 0).SelectMany(t => t.Points));
 

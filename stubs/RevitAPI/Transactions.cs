@@ -81,9 +81,6 @@ namespace Autodesk.Revit.DB
             return Status = TransactionStatus.Started;
         }
 
-        public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
-        public TransactionStatus Commit() => End(TransactionStatus.Committed);
-
         public TransactionStatus RollBack()
         {
             if (Status == TransactionStatus.Started) _document.DeleteCreatedSince(_elementCount);
@@ -199,8 +196,6 @@ namespace Autodesk.Revit.DB
             Registrations.Remove(id.GetGUID());
         }
 
-        public static bool IsUpdaterRegistered(UpdaterId id) => Registrations.ContainsKey(id.GetGUID());
-        public static bool IsUpdaterEnabled(UpdaterId id) => Get(id).IsEnabled;
         public static void EnableUpdater(UpdaterId id) => Get(id).IsEnabled = true;
         public static void DisableUpdater(UpdaterId id) => Get(id).IsEnabled = false;
     }

@@ -112,9 +112,6 @@ namespace Autodesk.Revit.DB
 
         public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings) => _overrides[elementId] = overrideGraphicSettings;
 
-        public OverrideGraphicSettings GetElementOverrides(ElementId elementId) =>
-            _overrides.TryGetValue(elementId, out var settings) ? settings : new OverrideGraphicSettings();
-
         public bool EnableTemporaryViewPropertiesMode(ElementId templateId)
         {
             if (!(Document.GetElement(templateId) is View { IsTemplate: true })) throw new ArgumentException("Not a view template.", nameof(templateId));

@@ -252,8 +252,6 @@ namespace Autodesk.Revit.UI
         }
 
         public void AddSeparator() { }
-
-        public IList<RibbonItem> GetItems() => _items.ToList();
     }
 
     public abstract class RibbonItemData
