@@ -128,8 +128,7 @@ namespace WelvaTra.Revit.Rooms3D
             if (targetTab == null)
             {
                 app.CreateRibbonTab(toTab);
-                targetTab = tabs.FirstOrDefault(t => t.Id == toTab);
-                if (targetTab == null) return;
+                targetTab = tabs.First(t => t.Id == toTab);
             }
 
             sourceTab.Panels.Remove(panel);

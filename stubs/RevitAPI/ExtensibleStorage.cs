@@ -115,14 +115,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public T Get<T>(string fieldName)
         {
             var field = FieldOf(fieldName);
-            if (field.KeyType != null)
-            {
-                var map = (IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(field.KeyType, field.ValueType));
-                if (_values.TryGetValue(fieldName, out var stored))
-                    foreach (DictionaryEntry entry in (IDictionary)stored) map.Add(entry.Key, entry.Value);
-                return (T)map;
-            }
-            if (_values.TryGetValue(fieldName, out var value)) return (T)value;
+            if (_values.TryGetValue(fieldName, out var value)) return (T)Copy(value);
+            if (field.KeyType != null) return (T)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(field.KeyType, field.ValueType));
             return field.ValueType == typeof(ElementId) ? (T)(object)ElementId.InvalidElementId : default;
         }
 

@@ -17,9 +17,7 @@ namespace WelvaTra.Shared.Revit
             if (source == null) return result;
             foreach (var item in source)
             {
-                var key = keySelector(item);
-                if (key == null || result.ContainsKey(key)) continue;
-                result.Add(key, valueSelector(item));
+                result.AddSafe(keySelector(item), valueSelector(item));
             }
             return result;
         }
