@@ -73,7 +73,7 @@ namespace WelvaTra.Revit.Rooms3D
 
             // The whole map is replaced, so item types missing from the list are dropped from
             // storage.
-            var dict = itemTypeWrappers.ToDictionarySafe(t => (int) t.ItemType, t => t.Serialize());
+            IDictionary<int, string> dict = itemTypeWrappers.ToDictionarySafe(t => (int) t.ItemType, t => t.Serialize());
 
             // The version is written on every save so that GetData accepts what was just stored.
             entity.Set(VersionFieldName, CurrentVersion);

@@ -10,6 +10,7 @@ using Autodesk.Revit.DB.Mechanical;
 using WelvaTra.Revit.Rooms3D.Properties;
 using WelvaTra.Shared.Revit;
 using Color = System.Drawing.Color;
+using Settings = WelvaTra.Revit.Rooms3D.Properties.Settings;
 
 namespace WelvaTra.Revit.Rooms3D
 {
@@ -58,7 +59,7 @@ namespace WelvaTra.Revit.Rooms3D
             LoadItemTypeWrapperSettings("System-Zones",
                 ItemType.MepSystemZone,
                 schemeWrappers
-                    .Where(t => t.CategoryId.IntegerValue == (int) BuiltInCategory.OST_MechAnalysisZones)
+                    .Where(t => t.CategoryId.IntegerValue == (int) BuiltInCategory.OST_MEPSystemZone)
                     .ToList(),
                 Settings.Default.ColorSettingsMepSystemZones);
             LoadItemTypeWrapperSettings("Spaces",

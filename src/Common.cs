@@ -119,8 +119,8 @@ namespace WelvaTra.Revit.Rooms3D
             try
             {
                 if (doc is null) { return rs; }
-                rs = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_MEPSpaceZones).Cast<GenericZone>().ToDictionarySafe(t => t, t => (RevitLinkInstance)null);
-                IEnumerable<KeyValuePair<GenericZone, RevitLinkInstance>> linked = GetLinkedElements<GenericZone>(doc, BuiltInCategory.OST_MEPSpaceZones);
+                rs = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_MEPSystemZone).Cast<GenericZone>().ToDictionarySafe(t => t, t => (RevitLinkInstance)null);
+                IEnumerable<KeyValuePair<GenericZone, RevitLinkInstance>> linked = GetLinkedElements<GenericZone>(doc, BuiltInCategory.OST_MEPSystemZone);
                 rs.AddRange(linked);
                 return rs;
             }
@@ -233,7 +233,7 @@ namespace WelvaTra.Revit.Rooms3D
                 Area area = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Areas).FirstElement() as Area;
                 Element roomElement = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Rooms).FirstElement();
                 Zone zone = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_HVAC_Zones).FirstElement() as Zone;
-                Element genericZone = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_MEPSpaceZones).FirstElement();
+                Element genericZone = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_MEPSystemZone).FirstElement();
                 Autodesk.Revit.DB.Mechanical.Space space = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_MEPSpaces).FirstElement() as Autodesk.Revit.DB.Mechanical.Space;
 
                 // Parameter definitions are taken from the first area, room, HVAC zone, MEP zone
@@ -253,12 +253,10 @@ namespace WelvaTra.Revit.Rooms3D
 
                 List<Element> colorSchemes1 = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_ColorFillSchema).ToList();
                 List<Element> colorSchemes2 = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_AreaSchemes).ToList();
-                List<Element> colorSchemes3 = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_MEPSpaceTypeCalculationPointSchemes).ToList();
 
-                // Element ids are unique across the three categories, so the unions only merge the
-                // lists. Schemes come first from colour fill, then area schemes, then space type
-                // calculation point schemes.
-                foreach (Element element in colorSchemes1.Union(colorSchemes2).Union(colorSchemes3).ToList())
+                // Element ids are unique across the two categories, so the union only merges the
+                // lists. Schemes come first from colour fill, then area schemes.
+                foreach (Element element in colorSchemes1.Union(colorSchemes2).ToList())
                 {
                     Type type = element.GetType();
                     int id = element.Id.IntegerValue;

@@ -27,7 +27,7 @@ namespace WelvaTra.Revit.Rooms3D
 		public override void Execute(UIApplication uiApp)
 		{
 			// Post the command that opens the color scheme dialog
-			Rooms3DPlugin.UiApp.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.ColorFillSchemes));
+			Rooms3DPlugin.UiApp.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.ColorSchemes));
 		}
 
 

@@ -18,16 +18,14 @@ namespace Autodesk.Revit.DB
         OST_Views = -2000279,
         OST_CaseworkHiddenLines = -2000302,
         OST_ColorFillSchema = -2000800,
+        OST_MEPSystemZone = -2001001,
         OST_RvtLinks = -2001352,
         OST_ProjectInformation = -2003101,
         OST_Areas = -2003200,
         OST_AreaSchemes = -2003201,
         OST_Mass = -2003400,
         OST_MEPSpaces = -2003600,
-        OST_MEPSpaceTypeCalculationPointSchemes = -2003610,
-        OST_HVAC_Zones = -2008107,
-        OST_MechAnalysisZones = -2008108,
-        OST_MEPSpaceZones = -2008109
+        OST_HVAC_Zones = -2008107
     }
 
     public enum BuiltInParameter
@@ -586,7 +584,7 @@ namespace Autodesk.Revit.DB.Analysis
         /// <summary>
         /// Stand-in constructor for tests: a zone on the level with the boundary loops.
         /// </summary>
-        public GenericZone(Document document, ElementId levelId) : base(document, BuiltInCategory.OST_MEPSpaceZones)
+        public GenericZone(Document document, ElementId levelId) : base(document, BuiltInCategory.OST_MEPSystemZone)
         {
             _levelId = levelId;
         }

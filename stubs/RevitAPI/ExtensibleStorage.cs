@@ -126,7 +126,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             var expected = field.KeyType != null
                 ? typeof(IDictionary<,>).MakeGenericType(field.KeyType, field.ValueType)
                 : field.ValueType;
-            if (!expected.IsAssignableFrom(typeof(T))) throw new ArgumentException($"The field {fieldName} doesn't hold {typeof(T).Name}.");
+            if (expected != typeof(T)) throw new ArgumentException("Requested type does not match the field type.");
             _values[fieldName] = Copy(value);
         }
 

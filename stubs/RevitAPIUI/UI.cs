@@ -210,7 +210,7 @@ namespace Autodesk.Revit.UI
 
     public enum PostableCommand
     {
-        ColorFillSchemes = 33106
+        ColorSchemes = 33106
     }
 
     public class RevitCommandId
