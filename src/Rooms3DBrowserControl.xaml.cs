@@ -33,7 +33,7 @@ namespace WelvaTra.Revit.Rooms3D
             Rooms3DPlugin.BrowserViewModel.FilterStringChanged += OnFilterStringChanged;
 
             // Make DataGridRow select when right clicked
-            EventManager.RegisterClassHandler(typeof(DataGrid), PreviewMouseRightButtonDownEvent,
+            EventManager.RegisterClassHandler(typeof(DataGridRow), PreviewMouseRightButtonDownEvent,
                 new RoutedEventHandler(DataGridRow_PreviewMouseRightButtonDownEvent));
         }
 
@@ -42,7 +42,7 @@ namespace WelvaTra.Revit.Rooms3D
         }
 
         /// <summary>
-        /// The class handler sends every DataGrid's right-click here. The row is selected before
+        /// The class handler sends every DataGridRow's right-click here. The row is selected before
         /// its context menu opens, so menu commands act on that row.
         /// </summary>
         private void DataGridRow_PreviewMouseRightButtonDownEvent(object sender, RoutedEventArgs e)

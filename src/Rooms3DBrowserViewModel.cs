@@ -308,12 +308,13 @@ namespace WelvaTra.Revit.Rooms3D {
                 _selectedTabIndex = value;
                 OnPropertyChanged();
 
-                // Each tab's list is loaded lazily, the first time that tab is shown.
+                // Each tab's list is loaded lazily when that tab is shown and its list is missing,
+                // or was emptied when the pane was hidden.
                 if (value == 0) {
-                    if (RoomItems == null) LoadData();
+                    if (RoomItems == null || RoomItems.Count == 0) LoadData();
                 }
                 else if (value == 1) {
-                    if (SpaceItems == null) LoadData();
+                    if (SpaceItems == null || SpaceItems.Count == 0) LoadData();
                 }
             }
         }

@@ -45,8 +45,8 @@ namespace WelvaTra.Revit.Rooms3D
 
 		protected static void Register(IUpdater updater, List<BuiltInCategory> categories)
 		{
-			// Registered as optional, passing false.
-			UpdaterRegistry.RegisterUpdater(updater, false);
+			// Registered as optional, so a model opened without the add-in raises no missing-updater warning.
+			UpdaterRegistry.RegisterUpdater(updater, true);
 			// The trigger fires on any kind of change to an element in the listed categories.
 			UpdaterRegistry.AddTrigger(updater.GetUpdaterId(), new ElementMulticategoryFilter(categories), Element.GetChangeTypeAny());
 		}

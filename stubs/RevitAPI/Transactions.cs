@@ -196,6 +196,9 @@ namespace Autodesk.Revit.DB
             Registrations.Remove(id.GetGUID());
         }
 
+        public static bool IsUpdaterRegistered(UpdaterId id) => Registrations.ContainsKey(id.GetGUID());
+        public static bool GetIsUpdaterOptional(UpdaterId id) => Get(id).IsOptional;
+
         public static void EnableUpdater(UpdaterId id) => Get(id).IsEnabled = true;
         public static void DisableUpdater(UpdaterId id) => Get(id).IsEnabled = false;
     }
