@@ -480,9 +480,7 @@ namespace WelvaTra.Revit.Rooms3D
             if (parameters is null || parameters.Count == 0) { return null; }
             foreach (Parameter parameter in parameters)
             {
-                // The HasValue check binds only to the Integer case, so a Double parameter is
-                // returned even when it holds no value. Integer values come back through AsDouble.
-                if ((parameter.HasValue && parameter.StorageType == StorageType.Integer) || parameter.StorageType == StorageType.Double) { return parameter.AsDouble(); }
+                if (parameter.HasValue && (parameter.StorageType == StorageType.Integer || parameter.StorageType == StorageType.Double)) { return parameter.StorageType == StorageType.Integer ? parameter.AsInteger() : parameter.AsDouble(); }
             }
             return null;
         }
@@ -491,7 +489,7 @@ namespace WelvaTra.Revit.Rooms3D
         {
             if (element is null || !element.IsValidObject) { return null; }
             Parameter parameter = element.get_Parameter(paramGuid);
-            if (parameter != null && parameter.HasValue && (parameter.StorageType == StorageType.Integer || parameter.StorageType == StorageType.Double)) { return parameter.AsDouble(); }
+            if (parameter != null && parameter.HasValue && (parameter.StorageType == StorageType.Integer || parameter.StorageType == StorageType.Double)) { return parameter.StorageType == StorageType.Integer ? parameter.AsInteger() : parameter.AsDouble(); }
             return null;
         }
 

@@ -92,12 +92,10 @@ namespace WelvaTra.Revit.Rooms3D
 						ds.SetShape(new List<GeometryObject> { geometryObject.Value });
 						elementIds.Add(ds.Id);
 
-						// Move the element to the link's origin
+						// Place the element with the link's transform, rotation included
 						if (geometryObject.Key.LinkInstance is not null)
 						{
-							// Linked geometry is moved by the link's translation only; the link's
-							// rotation is not applied here.
-							ds.Location.Move(geometryObject.Key.LinkInstance.GetTotalTransform().Origin);
+							ds.SetShape(new List<GeometryObject> { SolidUtils.CreateTransformed((Solid)geometryObject.Value, geometryObject.Key.LinkInstance.GetTotalTransform()) });
 						}
 
 						// Set custom mass name
@@ -162,8 +160,10 @@ namespace WelvaTra.Revit.Rooms3D
 							LinkedElementDataStorage.SaveData(trans, geometryObject.Key.LinkInstance, geometryObject.Key.Element, ds);
 						}
 					}
-					catch (Exception)
-					{ }
+					catch (Exception ex)
+					{
+						TaskDialogEx.ShowError("Error", ex.Message, ex.StackTrace);
+					}
 				}
 
 				trans.Commit();

@@ -68,8 +68,10 @@ namespace WelvaTra.Revit.Rooms3D
 							LinkedElementDataStorage.RemoveData(trans, item.LinkInstance, item.Element);
 						}
 					}
-					catch (Exception)
-					{ }
+					catch (Exception ex)
+					{
+						TaskDialogEx.ShowError("Error", ex.Message, ex.StackTrace);
+					}
 				}
 
 				trans.Commit();

@@ -175,11 +175,13 @@ namespace WelvaTra.Revit.Rooms3D
                 try
                 {
                     // Rooms use the element's model bounding box (null view) instead of a built
-                    // solid.
+                    // solid, scaled about its centre like the drawn room geometry.
                     var bbox = _element?.get_BoundingBox(null);
                     if (bbox == null) return new Outline(new XYZ(-1, -1, -1), new XYZ(1, 1, 1));
 
-                    return new Outline(bbox.Min + _offset, bbox.Max + _offset);
+                    var center = 0.5 * (bbox.Min + bbox.Max);
+                    var halfSize = 0.5 * _highlightScale * (bbox.Max - bbox.Min);
+                    return new Outline(center - halfSize + _offset, center + halfSize + _offset);
                 }
                 catch (Exception)
                 {

@@ -62,7 +62,7 @@ namespace WelvaTra.Revit.Rooms3D
 
                 // A panel already named like the tab is reused instead of adding a second panel to
                 // it.
-                ribbonPanel = app.GetRibbonPanels().Find(t => t.Name == ribbonTab) ?? app.CreateRibbonPanel(ribbonTab, Resources.Ribbon_PanelName);
+                ribbonPanel = app.GetRibbonPanels(ribbonTab).Find(t => t.Name == ribbonTab) ?? app.CreateRibbonPanel(ribbonTab, Resources.Ribbon_PanelName);
                 //Overwrite tên in trên panel
                 ribbonPanel.Title = Resources.Ribbon_PanelName;
             }

@@ -382,6 +382,7 @@ namespace WelvaTra.Revit.Rooms3D {
 
             OnDataLoadProgressStarted();
             DataLoadMessage = "Loading...";
+            ErrorMessage = null;
             IsLoadingData = true;
             
             // The selection is captured before LoadDataRooms or LoadDataSpaces replaces the
@@ -409,7 +410,8 @@ namespace WelvaTra.Revit.Rooms3D {
                     LoadDataSpaces();
                 }
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                ErrorMessage = ex.Message;
             }
             finally {
                 Rooms3DPlugin.IsAuthenticationSuspended = false;
@@ -526,7 +528,8 @@ namespace WelvaTra.Revit.Rooms3D {
                         .ThenBy(t => t.Parent?.Name)
                 );
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                ErrorMessage = ex.Message;
             }
         }
 
@@ -577,7 +580,8 @@ namespace WelvaTra.Revit.Rooms3D {
                         .ThenBy(t => t.Parent?.Name)
                 );
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                ErrorMessage = ex.Message;
             }
         }
 

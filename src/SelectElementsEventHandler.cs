@@ -49,6 +49,10 @@ namespace WelvaTra.Revit.Rooms3D
 			    })
 			   .Where(t => t is not null)
 			   .ToList();
+			if (elementIds.Count == 0)
+			{
+				return;
+			}
 
 			// Show elements
 			if ((new FilteredElementCollector(Rooms3DPlugin.Doc, Rooms3DPlugin.Doc.ActiveView.Id)

@@ -194,6 +194,10 @@ namespace WelvaTra.Revit.Rooms3D
                 _massParameterIndex = 2;
                 MassParameterName = "Mark";
             }
+            else
+            {
+                _massParameterIndex = -1;
+            }
         }
 
         public void Initialize()

@@ -251,11 +251,13 @@ namespace Autodesk.Revit.DB
         internal BuiltInParameter BuiltInParameter { get; }
 
         public string AsString() => StorageType == StorageType.String ? _value as string : null;
-        public double AsDouble() => _value is double d ? d : _value is int i ? i : 0;
+        public double AsDouble() => _value is double d ? d : 0;
         public int AsInteger() => _value is int i ? i : 0;
         public string AsValueString() => _value?.ToString();
 
         public bool Set(string value) => SetValue(StorageType.String, value);
+        public bool Set(int value) => SetValue(StorageType.Integer, value);
+        public bool Set(double value) => SetValue(StorageType.Double, value);
 
         private bool SetValue(StorageType storageType, object value)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -98,6 +99,22 @@ namespace WelvaTra.Rooms3D.Tests
             Assert.Equal(13, solid.GetBoundingBox().Max.Z, 9);
             Assert.Equal(12, solid.GetBoundingBox().Max.X, 9);
             Assert.Null(Common.CreateSolidFromZone(new Zone(doc, level.Id), heights));
+        }
+
+        [Fact]
+        public void NumberParametersReadIntegersAsIntegersAndUnsetOnesAsNull()
+        {
+            var room = new Room(new Document("Model"));
+            var countGuid = Guid.NewGuid();
+            var count = new Parameter(room, "Count", StorageType.Integer, guid: countGuid);
+            var width = new Parameter(room, "Width", StorageType.Double);
+
+            Assert.Null(Common.GetParameterValueNumber(room, "Width"));
+            count.Set(7);
+            width.Set(2.5);
+            Assert.Equal(7, Common.GetParameterValueNumber(room, "Count"));
+            Assert.Equal(7, Common.GetParameterValueNumber(room, countGuid));
+            Assert.Equal(2.5, Common.GetParameterValueNumber(room, "Width"));
         }
 
         [Fact]

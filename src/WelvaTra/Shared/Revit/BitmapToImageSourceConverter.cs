@@ -1,12 +1,13 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.Windows.Data;
 using System.Windows.Media.Imaging;
 
 namespace WelvaTra.Shared.Revit
 {
     /// <inheritdoc />
-    public class BitmapToImageSourceConverter
+    public class BitmapToImageSourceConverter : IValueConverter
     {
         /// <inheritdoc />
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
