@@ -23,7 +23,7 @@ namespace WelvaTra.Revit.Rooms3D
 			// method returns, possibly after Raise.
 			NativeMethods.PostMessage(windowHandle, (uint)NativeMethods.KeyboardCommands.WM_KEYDOWN, (uint)NativeMethods.VirtualKeyStates.VK_ESCAPE, 0);
 
-			// Second ESC event is to to make Revit lose focus
+			// Second ESC event is to make Revit lose focus
 			NativeMethods.PostMessage(windowHandle, (uint)NativeMethods.KeyboardCommands.WM_KEYDOWN, (uint)NativeMethods.VirtualKeyStates.VK_ESCAPE, 0);
 		}
 

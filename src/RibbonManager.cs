@@ -16,7 +16,7 @@ namespace WelvaTra.Revit.Rooms3D
     {
         internal static void CreateRibbonPanel(UIControlledApplication app)
         {
-            //Chuỗi ribbonTab
+            // Tab name from the settings
             var ribbonTab = Settings.Default.RibbonTab;
             // A null or empty saved tab name falls back to the resource default, so a tab name
             // always exists.
@@ -37,11 +37,10 @@ namespace WelvaTra.Revit.Rooms3D
             //Add-Ins - Ribbon built-in
             var addInsTab = Autodesk.Windows.ComponentManager.Ribbon.Tabs.FirstOrDefault(t => t.Id == "Add-Ins");
 
-            //TabName trùng Id của Tab Add-Ins
+            // The tab name is the id of the Add-Ins tab
             if (addInsTab != null && addInsTab.Id.EqualsIgnoreCase(ribbonTab))
             {
-                //Tạo panel trong tab có sẵn
-                //Giả định tên chính là giá trị của TabId
+                // Create the panel in the existing tab, assuming its name is the tab id
                 ribbonPanel = app.GetRibbonPanels().Find(t => t.Name == ribbonTab) ?? app.CreateRibbonPanel(Resources.Ribbon_PanelName);
                 // A panel found by the tab name would show that name, so the title is set to the
                 // panel name.
@@ -49,7 +48,7 @@ namespace WelvaTra.Revit.Rooms3D
             }
             else
             {
-                //Tạo tab mới
+                // Create a new tab
                 try
                 {
                     // Creating a tab that already exists throws; the error is swallowed so a
@@ -63,7 +62,7 @@ namespace WelvaTra.Revit.Rooms3D
                 // A panel already named like the tab is reused instead of adding a second panel to
                 // it.
                 ribbonPanel = app.GetRibbonPanels(ribbonTab).Find(t => t.Name == ribbonTab) ?? app.CreateRibbonPanel(ribbonTab, Resources.Ribbon_PanelName);
-                //Overwrite tên in trên panel
+                // Overwrite the title shown on the panel
                 ribbonPanel.Title = Resources.Ribbon_PanelName;
             }
 

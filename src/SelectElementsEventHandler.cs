@@ -68,7 +68,7 @@ namespace WelvaTra.Revit.Rooms3D
 				Rooms3DPlugin.UiApp.ActiveUIDocument.ShowElements(elementIds);
 			}
 
-			// Select elements from the active active document
+			// Select elements from the active document
 			Rooms3DPlugin.UiApp.ActiveUIDocument.Selection.SetElementIds(elementIds);
 
 			// Activate the document view if needed in order for the selection to be visible

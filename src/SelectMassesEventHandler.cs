@@ -68,7 +68,7 @@ namespace WelvaTra.Revit.Rooms3D
 			}
 
 
-			// Select elements from the active active document
+			// Select elements from the active document
 			Rooms3DPlugin.UiDoc.Selection.SetElementIds(elementIds);
 
 			// Activate the document view if needed in order for the selection to be visible

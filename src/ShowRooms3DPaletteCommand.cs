@@ -12,7 +12,7 @@ namespace WelvaTra.Revit.Rooms3D
         /// </summary>
         public Result Execute(ExternalCommandData commandData, ref string msg, ElementSet elems)
         {
-            //Bật DockableFrame cho DockablePalette
+            // Show the dockable browser pane
             PaletteManager.ShowBrowserPalette(commandData.Application);
 
             // The check keeps data loaded on an earlier call from being loaded again.
