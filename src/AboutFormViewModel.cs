@@ -129,9 +129,9 @@ namespace WelvaTra.Revit.Rooms3D
         /// <summary>
         /// Hands the URL to the shell, so the link opens in the user's default browser.
         /// </summary>
-        private void OnRequestNavigateUrl(string t)
+        private void OnRequestNavigateUrl(string url)
         {
-            System.Diagnostics.Process.Start(t);
+            System.Diagnostics.Process.Start(url);
         }
 
         #endregion

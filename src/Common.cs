@@ -251,12 +251,12 @@ namespace WelvaTra.Revit.Rooms3D
 
                 Autodesk.Revit.DB.Units units = doc.GetUnits();
 
-                List<Element> colorSchemes1 = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_ColorFillSchema).ToList();
-                List<Element> colorSchemes2 = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_AreaSchemes).ToList();
+                List<Element> colorFillSchemes = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_ColorFillSchema).ToList();
+                List<Element> areaSchemes = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_AreaSchemes).ToList();
 
                 // Element ids are unique across the two categories, so the union only merges the
                 // lists. Schemes come first from colour fill, then area schemes.
-                foreach (Element element in colorSchemes1.Union(colorSchemes2).ToList())
+                foreach (Element element in colorFillSchemes.Union(areaSchemes).ToList())
                 {
                     Type type = element.GetType();
                     int id = element.Id.IntegerValue;
@@ -700,7 +700,7 @@ namespace WelvaTra.Revit.Rooms3D
             if (boundarySegments is null) { return null; }
             // The first boundary loop is taken as the outer one, and each later loop is extruded
             // on its own and subtracted as a hole.
-            bool isOutterBoundary = true;
+            bool isOuterBoundary = true;
             foreach (IList<BoundarySegment> boundarySegment in boundarySegments)
             {
                 List<Curve> curves = new List<Curve>();
@@ -710,9 +710,9 @@ namespace WelvaTra.Revit.Rooms3D
                     curves.Add(curve);
                 }
                 CurveLoop curveLoop = CurveLoop.Create(curves);
-                if (isOutterBoundary) { curveLoops.Add(curveLoop); }
+                if (isOuterBoundary) { curveLoops.Add(curveLoop); }
                 else { curveLoopsInternal.Add(new List<CurveLoop>() { curveLoop }); }
-                isOutterBoundary = false;
+                isOuterBoundary = false;
             }
 
             Autodesk.Revit.DB.Solid solidFinal = GeometryCreationUtilities.CreateExtrusionGeometry(curveLoops, XYZ.BasisZ, height);

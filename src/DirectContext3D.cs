@@ -197,9 +197,9 @@ namespace WelvaTra.Revit.Rooms3D
 
                     if (updateViews)
                     {
-                        foreach (Document document1 in _documents)
+                        foreach (Document openDocument in _documents)
                         {
-                            new UIDocument(document1).UpdateAllOpenViews();
+                            new UIDocument(openDocument).UpdateAllOpenViews();
                         }
                     }
 

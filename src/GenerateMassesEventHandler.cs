@@ -58,7 +58,7 @@ namespace WelvaTra.Revit.Rooms3D
 				trans.Start();
 
 				// Get line pattern
-				ElementId solidId = RevitUtils.GetSolidLinePatternId();
+				ElementId solidLinePatternId = RevitUtils.GetSolidLinePatternId();
 
 				// Get solid pattern
 				ElementId solidPatternId = RevitUtils.GetSolidFillPatternId(document);
@@ -141,7 +141,7 @@ namespace WelvaTra.Revit.Rooms3D
 						Color color = new Color((byte)scWithTransparency.GetRed(), (byte)scWithTransparency.GetGreen(), (byte)scWithTransparency.GetBlue());
 						RevitUtils.OverrideElementColors(activeView,
 														 ds,
-														 solidId,
+														 solidLinePatternId,
 														 solidPatternId,
 														 color,
 														 color,

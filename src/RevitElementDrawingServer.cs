@@ -344,8 +344,8 @@ namespace WelvaTra.Revit.Rooms3D
                         // A single normal, taken at the centre of the face's UV box, is used for
                         // every vertex of the face. Curved faces are therefore shaded flat.
                         var bboxUV = face.GetBoundingBox();
-                        var center_uv = 0.5 * (bboxUV.Min + bboxUV.Max);
-                        var normal = face.ComputeNormal(center_uv);
+                        var centerUV = 0.5 * (bboxUV.Min + bboxUV.Max);
+                        var normal = face.ComputeNormal(centerUV);
 
                         var meshInfo = new MeshInfo(mesh, normal, _highlightColor);
                         // Faces go to the transparent-pass storage, so they are drawn with the
@@ -396,8 +396,8 @@ namespace WelvaTra.Revit.Rooms3D
                 {
                     var mesh = face.Triangulate();
                     var bboxUV = face.GetBoundingBox();
-                    var center_uv = 0.5 * (bboxUV.Min + bboxUV.Max);
-                    var normal = face.ComputeNormal(center_uv);
+                    var centerUV = 0.5 * (bboxUV.Min + bboxUV.Max);
+                    var normal = face.ComputeNormal(centerUV);
 
                     var meshInfo = new MeshInfo(mesh, normal, _highlightColor);
                     _transparentFaceBufferStorage.Meshes.Add(meshInfo);

@@ -67,47 +67,47 @@ namespace WelvaTra.Revit.Rooms3D
             }
 
             // Each button's large image also serves as its tooltip image.
-            var imageBitmap16x16 = Resources.cubes_16x16.ToBitmapImage();
-            var imageBitmap32x32 = Resources.cubes_32x32.ToBitmapImage();
+            var paletteImage16x16 = Resources.cubes_16x16.ToBitmapImage();
+            var paletteImage32x32 = Resources.cubes_32x32.ToBitmapImage();
 
             // The class name must be the full type name so the command can be loaded from this
             // assembly.
             PushButtonData pBtnShowRooms3DPalette = new PushButtonData(nameSpace + "_ShowRooms3DPaletteCommand",
                 Resources.Ribbon_CommandName_Rooms3D, assemblyPath, typeof(ShowRooms3DPaletteCommand).FullName)
             {
-                Image = imageBitmap16x16,
-                LargeImage = imageBitmap32x32,
+                Image = paletteImage16x16,
+                LargeImage = paletteImage32x32,
                 ToolTip = Resources.Ribbon_CommandTooltip_Rooms3D,
-                ToolTipImage = imageBitmap32x32,
+                ToolTipImage = paletteImage32x32,
             };
             // Items appear in the order they are added: palette, separator, settings, about.
             ribbonPanel.AddItem(pBtnShowRooms3DPalette).SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, helpHtmlFile));
 
             ribbonPanel.AddSeparator();
 
-            var imageBitmap16x16_1 = Resources.Technology_16x16.ToBitmapImage();
-            var imageBitmap32x32_1 = Resources.Technology_32x32.ToBitmapImage();
+            var settingsImage16x16 = Resources.Technology_16x16.ToBitmapImage();
+            var settingsImage32x32 = Resources.Technology_32x32.ToBitmapImage();
 
             PushButtonData pBtnShowSettings = new PushButtonData(nameSpace + "_SettingsCommand",
                 Resources.Ribbon_CommandName_Settings, assemblyPath, typeof(SettingsCommand).FullName)
             {
-                Image = imageBitmap16x16_1,
-                LargeImage = imageBitmap32x32_1,
+                Image = settingsImage16x16,
+                LargeImage = settingsImage32x32,
                 ToolTip = Resources.Ribbon_CommandTooltip_Settings,
-                ToolTipImage = imageBitmap32x32_1,
+                ToolTipImage = settingsImage32x32,
             };
             ribbonPanel.AddItem(pBtnShowSettings).SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, helpHtmlFile));
 
-            var imageBitmap16x16_2 = Resources.Info_16x16.ToBitmapImage();
-            var imageBitmap32x32_2 = Resources.Info_32x32.ToBitmapImage();
+            var aboutImage16x16 = Resources.Info_16x16.ToBitmapImage();
+            var aboutImage32x32 = Resources.Info_32x32.ToBitmapImage();
 
             PushButtonData pBtnShowAbout = new PushButtonData(nameSpace + "_AboutCommand",
                 Resources.Ribbon_CommandName_About, assemblyPath, typeof(AboutCommand).FullName)
             {
-                Image = imageBitmap16x16_2,
-                LargeImage = imageBitmap32x32_2,
+                Image = aboutImage16x16,
+                LargeImage = aboutImage32x32,
                 ToolTip = Resources.Ribbon_CommandTooltip_About,
-                ToolTipImage = imageBitmap32x32_2,
+                ToolTipImage = aboutImage32x32,
             };
             ribbonPanel.AddItem(pBtnShowAbout).SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, helpHtmlFile));
         }

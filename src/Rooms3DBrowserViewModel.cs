@@ -542,12 +542,12 @@ namespace WelvaTra.Revit.Rooms3D {
             
             try {
                 Dictionary<Mechanical.Zone, RevitLinkInstance> zones = Common.GetHvacZones(doc);
-                Dictionary<Analysis.GenericZone, RevitLinkInstance> analyticalSpaces = Common.GetMepSystemZones(doc);
+                Dictionary<Analysis.GenericZone, RevitLinkInstance> mepZones = Common.GetMepSystemZones(doc);
                 Dictionary<Mechanical.Space, RevitLinkInstance> spaces = Common.GetSpaces(doc);
 
                 List<ItemBase> items = new List<ItemBase>();
                 items.AddRange(zones.Select(t => new HvacZoneItem(t.Key, t.Value)));
-                items.AddRange(analyticalSpaces.Select(t => new MepZoneItem(t.Key, t.Value)));
+                items.AddRange(mepZones.Select(t => new MepZoneItem(t.Key, t.Value)));
                 items.AddRange(spaces.Select(t => new SpaceItem(t.Key, t.Value, (HvacZoneItem)null)));
 
                 // bind spaces and zones
