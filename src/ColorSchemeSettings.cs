@@ -156,7 +156,6 @@ namespace WelvaTra.Revit.Rooms3D
             return typeof(Color).GetProperties()
                 .Where(t => t.PropertyType == typeof(Color))
                 .Select(t => new ColorWrapper((Color) t.GetValue(null)))
-                .ToList()
                 .ToList();
         }
 

@@ -369,7 +369,7 @@ namespace WelvaTra.Revit.Rooms3D
                                 case StorageType.Integer:
                                     // Integer entries show their raw number, or null when the
                                     // getter is missing or returns nothing.
-                                    colorFillSchemeEntryWrapper.DisplayValue = integerValue.HasValue ? integerValue.GetValueOrDefault().ToString() : null;
+                                    colorFillSchemeEntryWrapper.DisplayValue = integerValue?.ToString();
                                     break;
                                 case StorageType.ElementId:
                                     colorFillSchemeEntryWrapper.DisplayValue = stringValue;
@@ -589,7 +589,7 @@ namespace WelvaTra.Revit.Rooms3D
                 else if (item is GeometryInstance geometryInstance && geometryInstance.SymbolGeometry is not null)
                 {
                     GeometryElement geoElement = geometryInstance.GetInstanceGeometry();
-                    if (geoElement is not null) { GeometryElement geoElementTrans = geoElement; foreach (Autodesk.Revit.DB.Solid solid in geoElementTrans.OfType<Autodesk.Revit.DB.Solid>()) { solids.Add(solid); } }
+                    if (geoElement is not null) { foreach (Autodesk.Revit.DB.Solid solid in geoElement.OfType<Autodesk.Revit.DB.Solid>()) { solids.Add(solid); } }
                 }
             }
             return solids;
@@ -649,7 +649,7 @@ namespace WelvaTra.Revit.Rooms3D
             {
                 if (Equals(Rooms3DPlugin.LastActiveView?.Document, zone.Document)) { options.View = Rooms3DPlugin.LastActiveView; }
             }
-            List<Autodesk.Revit.DB.Solid> solids = zone.get_Geometry(options).Where(t => t is Autodesk.Revit.DB.Solid).OfType<Autodesk.Revit.DB.Solid>().ToList();
+            List<Autodesk.Revit.DB.Solid> solids = zone.get_Geometry(options).OfType<Autodesk.Revit.DB.Solid>().ToList();
             if (solids.Count == 0) { return null; }
 
             List<CurveLoop> curveLoops = new List<CurveLoop>();
@@ -746,7 +746,7 @@ namespace WelvaTra.Revit.Rooms3D
         internal static void ShowAboutForm(WindowHandle hWndRevit)
         {
             AboutForm form = new AboutForm(hWndRevit);
-            bool? result = form.ShowDialog();
+            form.ShowDialog();
         }
     }
 }

@@ -106,11 +106,8 @@ namespace WelvaTra.Revit.Rooms3D
 
                     foreach (KeyValuePair<Element, RevitLinkInstance> item in elements)
                     {
-                        Element element;
-                        RevitLinkInstance host;
-
-                        element = item.Key;
-                        host = item.Value;
+                        Element element = item.Key;
+                        RevitLinkInstance host = item.Value;
 
                         // Elements or links that were deleted or belong to a closed document are
                         // skipped silently; the rest are still highlighted.

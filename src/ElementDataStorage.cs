@@ -126,10 +126,7 @@ namespace WelvaTra.Revit.Rooms3D
         [CanBeNull]
         private static DataStorage GetDataStorage(Document doc, string schemaGuid) =>
             new FilteredElementCollector(doc).OfClass(typeof(DataStorage))
-                    .FirstOrDefault(t => t != null && t.Name == schemaGuid && t.IsValidObject) is DataStorage
-                dataStorage
-                ? dataStorage
-                : null;
+                    .FirstOrDefault(t => t != null && t.Name == schemaGuid && t.IsValidObject) as DataStorage;
 
         [NotNull]
         private static DataStorage CreateDataStorage(Document doc, string schemaGuid)

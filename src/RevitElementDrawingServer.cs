@@ -573,7 +573,7 @@ namespace WelvaTra.Revit.Rooms3D
                     // Only consecutive points are joined, and each polyline starts at its own
                     // offset, so no line bridges two polylines. Three points at offset 5 give
                     // (5,6) and (6,7).
-                    indexStream.AddLine(new IndexLine((int)(offset + i - 1), (int)(offset + i)));
+                    indexStream.AddLine(new IndexLine(offset + i - 1, offset + i));
                 }
                 meshIndex++;
             }

@@ -98,8 +98,7 @@ namespace WelvaTra.Revit.Rooms3D
             // selection events do not send the same command again.
             if (ids.SetEquals(currentIds)) return;
 
-            _selectedElementIds = ids.Select(t => new Tuple<int, int>(t.Item1, t.Item2))
-                .ToHashSet();
+            _selectedElementIds = ids;
 
             HighlightElementsEventHandler.InvokeCommand(items, true);
 

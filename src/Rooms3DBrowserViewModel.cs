@@ -393,7 +393,6 @@ namespace WelvaTra.Revit.Rooms3D {
                 // Authentication is suspended for the duration of the load and always restored in
                 // the finally block.
                 Rooms3DPlugin.IsAuthenticationSuspended = true;
-                IsLoadingData = true;
 
                 if (_selectedTabIndex == 0) {
                     selIds = RoomItems
@@ -466,9 +465,7 @@ namespace WelvaTra.Revit.Rooms3D {
                 items.AddRange(rooms.Select(t => new RoomItem(t.Key, t.Value, null)));
 
                 // bind areas and rooms
-                foreach (KeyValuePair<Area,RevitLinkInstance> area_linkInstance in areas) {
-                    Area area = area_linkInstance.Key;
-                    RevitLinkInstance linkInstance = area_linkInstance.Value;
+                foreach (Area area in areas.Keys) {
 
                     // Areas with no location are skipped, so they get no child rooms. Boundary
                     // segments are read only for located areas; a located area without a closed
@@ -477,7 +474,6 @@ namespace WelvaTra.Revit.Rooms3D {
                     AreaItem parentArea = items.OfType<AreaItem>().FirstOrDefault(t => t.Id == area.Id.IntegerValue);
                     if (parentArea == null) continue;
                     
-                    area.get_BoundingBox(null);
                     SpatialElementBoundaryOptions options = new SpatialElementBoundaryOptions {
                         StoreFreeBoundaryFaces = true,
                         SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center
@@ -551,9 +547,7 @@ namespace WelvaTra.Revit.Rooms3D {
                 items.AddRange(spaces.Select(t => new SpaceItem(t.Key, t.Value, (HvacZoneItem)null)));
 
                 // bind spaces and zones
-                foreach (KeyValuePair<Mechanical.Zone,RevitLinkInstance> zone_linkInstance in zones) {
-                    Mechanical.Zone zone = zone_linkInstance.Key;
-                    RevitLinkInstance linkInstance = zone_linkInstance.Value;
+                foreach (Mechanical.Zone zone in zones.Keys) {
 
                     HvacZoneItem parentZone = items.OfType<HvacZoneItem>().FirstOrDefault(t => t.Id == zone.Id.IntegerValue);
                     if (parentZone == null) continue;

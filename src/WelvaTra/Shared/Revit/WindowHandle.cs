@@ -17,9 +17,8 @@ namespace WelvaTra.Shared.Revit
         /// give the same Revit window when running inside Revit.
         /// </summary>
         internal static WindowHandle GetMainWindowHandle(UIApplication uiApp) =>
-            new((uiApp != null
+            new(uiApp != null
                     ? uiApp.MainWindowHandle
-                    : System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle
-            ));
+                    : System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
     }
 }
