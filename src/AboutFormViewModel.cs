@@ -1,11 +1,8 @@
-using System;
 using System.Drawing;
 using System.Windows.Input;
-using System.Windows.Interop;
 using System.Windows.Media;
 using WelvaTra.Revit.Rooms3D.Properties;
 using WelvaTra.Shared.Revit;
-using Color = System.Windows.Media.Color;
 using Image = System.Windows.Controls.Image;
 
 namespace WelvaTra.Revit.Rooms3D

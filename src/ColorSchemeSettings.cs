@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Xml.Serialization;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
-using WelvaTra.Revit.Rooms3D.Properties;
 using WelvaTra.Shared.Revit;
 using Color = System.Drawing.Color;
 using Settings = WelvaTra.Revit.Rooms3D.Properties.Settings;

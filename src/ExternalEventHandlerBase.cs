@@ -1,7 +1,6 @@
 #region Namespaces
 
 using System;
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using WelvaTra.Shared.Revit;
 

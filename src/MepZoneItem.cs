@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using WelvaTra.Shared.Revit;
 using Autodesk.Revit.DB.Analysis;
-using Autodesk.Revit.DB.Mechanical;
 using WelvaTra.Shared;
 
 namespace WelvaTra.Revit.Rooms3D

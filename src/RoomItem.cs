@@ -1,5 +1,3 @@
-using WelvaTra.Shared.Revit;
-
 namespace WelvaTra.Revit.Rooms3D
 {
     /// <summary>

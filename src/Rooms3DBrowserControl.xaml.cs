@@ -8,10 +8,8 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using CheckBox = System.Windows.Controls.CheckBox;
 using DataGrid = System.Windows.Controls.DataGrid;
 using DataGridRow = System.Windows.Controls.DataGridRow;
-using TextBox = System.Windows.Controls.TextBox;
 
 namespace WelvaTra.Revit.Rooms3D
 {

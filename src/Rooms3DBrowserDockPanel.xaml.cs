@@ -1,9 +1,7 @@
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Shapes;
 using System.ComponentModel;
 
 namespace WelvaTra.Revit.Rooms3D

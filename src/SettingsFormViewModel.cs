@@ -2,7 +2,6 @@ using Autodesk.Windows;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using WelvaTra.Shared;
 using WelvaTra.Shared.Revit;
 
 namespace WelvaTra.Revit.Rooms3D

@@ -1,7 +1,6 @@
 #region Namespaces
 
 using System;
-using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 

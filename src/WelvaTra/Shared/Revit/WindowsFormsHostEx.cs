@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using Message = System.Windows.Interop.MSG;
